@@ -94,14 +94,14 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
             {
                 Utilities.Utilities.LogMsg(logidbase + 2, TraceSeverity.Verbose, "ObroVik: DashboardWebPartControl - EndRenderRequest");
 
-                HttpCookie obroVikCookie = mainWebPart.WebPartContext.Response.Cookies["ObroVikSettings"];
+                HttpCookie obroVikCookie = mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"];
                 // update cookie if it's empty or if the session ID has changed.
                 if (obroVikCookie == null || obroVikCookie["SessionID"] == null || obroVikCookie["SessionID"] != _dashboardService.SessionID)
                 {
-                    mainWebPart.WebPartContext.Response.Cookies["ObroVikSettings"]["SessionID"] = _dashboardService.SessionID;
-                    mainWebPart.WebPartContext.Response.Cookies["ObroVikSettings"]["SessionTimeout"] = Convert.ToString(_dashboardService.SessionTimeout);
-                    mainWebPart.WebPartContext.Response.Cookies["ObroVikSettings"]["Server"] = mainWebPart.metaDataProfile.ServerName;
-                    mainWebPart.WebPartContext.Response.Cookies["ObroVikSettings"]["Port"] = Convert.ToString(mainWebPart.metaDataProfile.ServerPort);
+                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["SessionID"] = _dashboardService.SessionID;
+                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["SessionTimeout"] = Convert.ToString(_dashboardService.SessionTimeout);
+                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["Server"] = mainWebPart.metaDataProfile.ServerName;
+                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["Port"] = Convert.ToString(mainWebPart.metaDataProfile.ServerPort);
                 }
 
                 AsyncRenderDashboard del = (AsyncRenderDashboard)asyncResult.AsyncState;

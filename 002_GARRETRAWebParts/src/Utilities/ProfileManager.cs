@@ -559,7 +559,7 @@ namespace GARRETRA.WebParts.Utilities
         /// <returns></returns>
         public GARRETRA.WebParts.ObroVikService.ConnectionInfo getConnectionInfo()
         {
-            string curUser = WebPartsCommon.Utilities.GetCurrentSharePointUserID();
+            string curUser = Utilities.GetCurrentSharePointUserID();
             return this.getConnectionInfo(curUser);
         }
 

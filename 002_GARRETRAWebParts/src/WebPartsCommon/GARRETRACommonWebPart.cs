@@ -25,6 +25,7 @@ namespace GARRETRA.WebParts.WebPartsCommon
     #region Constructor
     uint logidbase = 7000;
     string _profileID = "-1";
+    ContentDirection _direction = ContentDirection.NotSet;
 
     /// <summary>
     /// Default Constructor
@@ -218,6 +219,15 @@ namespace GARRETRA.WebParts.WebPartsCommon
     {
         get { return _profileID; }
         set { _profileID = value; }
+    }
+
+    /// <summary>
+    /// A plain stored value, as the base WebPart keeps it.
+    /// </summary>
+    public override ContentDirection Direction
+    {
+        get { return _direction; }
+        set { _direction = value; }
     }
 
     public MDProfile metaDataProfile

@@ -1,0 +1,34 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="GARRETRA.WebParts.Layouts.ObroVik.GARRETRAFileSelector" %>
+<%@ Register TagPrefix="GARRETRA" Namespace="GARRETRA.WebParts.Utilities" Assembly="GARRETRA.WebParts" %>
+<!DOCTYPE html>
+<html>
+<head>
+    <title><%= Localized("FileSelectorTitle") %></title>
+    <%-- Postbacks stay in the modal dialog. --%>
+    <base target="_self" />
+    <script type="text/javascript">
+        function GARRETRA_ok() {
+            if (GARRETRA_selectResults != null) {
+                window.returnValue = GARRETRA_selectResults;
+            }
+            window.close();
+        }
+        function GARRETRA_cancel() {
+            window.close();
+        }
+    </script>
+</head>
+<body>
+    <form id="GARRETRAFileSelectorForm" runat="server">
+        <asp:Label ID="ErrorLabel" runat="server" ForeColor="Red" Visible="false" />
+        <div style="height:320px; overflow:auto;">
+            <GARRETRA:ExtendedTreeView ID="FileTree" runat="server" ExpandDepth="0" PopulateNodesFromClient="false"
+                OnTreeNodePopulate="FileTree_TreeNodePopulate" />
+        </div>
+        <div style="text-align:right;">
+            <input type="button" value="<%= Localized("FileSelectorOK") %>" onclick="GARRETRA_ok();" />
+            <input type="button" value="<%= Localized("FileSelectorCancel") %>" onclick="GARRETRA_cancel();" />
+        </div>
+    </form>
+</body>
+</html>

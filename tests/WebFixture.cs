@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.Hosting;
+using GARRETRA.WebParts.Utilities;
+using Xunit;
+
+namespace GARRETRA.Tests
+{
+	/// <summary>
+	/// The example site as the start script lays it out (bin, web.config, the page, /_Layouts, /_ControlTemplates),
+	/// hosted in an ASP.NET application domain of this process, with the service hosted as examples/ServiceHost
+	/// hosts it and the BI web applications stand-in at the sample repository's address. The profile list carries
+	/// this run's service URL.
+	/// </summary>
+	public sealed class WebFixture : IDisposable
+	{
+		public readonly string ServiceUrl;
+		readonly System.ServiceModel.ServiceHost _host;
+		readonly TcpListener _biWebApps;
+		readonly WebHost _web;
+		readonly string _site;
+
+		public WebFixture()
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			ServiceUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/GARRETRAWebPartsService";
+			l.Stop();
+			_host = GARRETRA.Examples.Program.Open(ServiceUrl);
+			_biWebApps = GARRETRA.Stubs.BIWebApps.Program.Start("http://127.0.0.1:8732/");
+
+			string root = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(root, "GARRETRA.sln")))
+			{
+				root = Path.GetDirectoryName(root.TrimEnd('/'));
+			}
+			string example = Path.Combine(root, "examples/SharePointSite");
+			_site = Path.Combine(Path.GetTempPath(), "garretra-tests-" + Guid.NewGuid().ToString("N"));
+			Copy(example, _site);
+			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/Layouts"), Path.Combine(_site, "_Layouts"));
+			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/ControlTemplates"), Path.Combine(_site, "_ControlTemplates"));
+			Directory.CreateDirectory(Path.Combine(_site, "bin"));
+			foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+			{
+				File.Copy(dll, Path.Combine(_site, "bin", Path.GetFileName(dll)));
+			}
+			string profiles = Path.Combine(_site, "App_Data/ProfileList.xml");
+			File.WriteAllText(profiles, File.ReadAllText(profiles).Replace("http://127.0.0.1:8731/GARRETRAWebPartsService", ServiceUrl)
+				.Replace("</List>", "<Item ProfileID=\"2\" ProfileName=\"As Bob\" ServiceUrl=\"" + ServiceUrl
+					+ "\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
+					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"bob\" /></List>"));
+
+			_web = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", _site);
+		}
+
+		static void Copy(string from, string to)
+		{
+			foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".cs")))
+			{
+				string target = Path.Combine(to, file.Substring(from.Length + 1));
+				Directory.CreateDirectory(Path.GetDirectoryName(target));
+				File.Copy(file, target);
+			}
+		}
+
+		/// <summary>Requests a page of the site, as a browser of the current user ("alice" in web.config) would.</summary>
+		public string Get(string pathAndQuery)
+		{
+			return Encoding.UTF8.GetString(GetBytes(pathAndQuery));
+		}
+
+		public byte[] GetBytes(string pathAndQuery)
+		{
+			return _web.Get(pathAndQuery);
+		}
+
+		/// <summary>Runs a static test method inside the site's application domain.</summary>
+		public void Run(CrossAppDomainDelegate test)
+		{
+			_web.Run(test);
+		}
+
+		/// <summary>Inside the site's domain: sets HttpContext.Current to a request of the site.</summary>
+		public static void Request(string query = "")
+		{
+			HttpContext.Current = new HttpContext(new SimpleWorkerRequest("Default.aspx", query, new StringWriter()));
+		}
+
+		public void Dispose()
+		{
+			_biWebApps.Stop();
+			_host.Close();
+			try
+			{
+				Directory.Delete(_site, true);
+			}
+			catch (IOException)
+			{
+			}
+		}
+	}
+
+	/// <summary>Lives in the site's application domain and runs requests there.</summary>
+	public sealed class WebHost : MarshalByRefObject
+	{
+		sealed class Request : SimpleWorkerRequest
+		{
+			readonly ManualResetEvent _done = new ManualResetEvent(false);
+			readonly MemoryStream _body = new MemoryStream();
+
+			public Request(string page, string query) : base(page, query, TextWriter.Null)
+			{
+			}
+
+			public override void SendResponseFromMemory(byte[] data, int length)
+			{
+				_body.Write(data, 0, length);
+			}
+
+			public override void EndOfRequest()
+			{
+				_done.Set();
+			}
+
+			public byte[] Wait()
+			{
+				_done.WaitOne(TimeSpan.FromMinutes(2));
+				return _body.ToArray();
+			}
+		}
+
+		public byte[] Get(string pathAndQuery)
+		{
+			string[] parts = pathAndQuery.TrimStart('/').Split(new[] { '?' }, 2);
+			var request = new Request(parts[0], parts.Length > 1 ? parts[1] : string.Empty);
+			HttpRuntime.ProcessRequest(request);
+			return request.Wait();
+		}
+
+		public void Run(CrossAppDomainDelegate test)
+		{
+			test();
+		}
+
+		public override object InitializeLifetimeService()
+		{
+			return null;
+		}
+	}
+
+	[CollectionDefinition("Web")]
+	public class WebCollection : ICollectionFixture<WebFixture>
+	{
+	}
+}

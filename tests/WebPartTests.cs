@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Security;
+using System.Web;
+using GARRETRA.WebParts.GARRETRAContentWebPart;
+using GARRETRA.WebParts.Utilities;
+using GARRETRA.WebParts.WebPartsCommon;
+using Xunit;
+
+namespace GARRETRA.Tests
+{
+	[Collection("Web")]
+	public class WebPartTests
+	{
+		readonly WebFixture F;
+
+		public WebPartTests(WebFixture f)
+		{
+			F = f;
+		}
+
+		[Fact]
+		public void ExamplePageShowsStoredProcessAndReport()
+		{
+			string html = F.Get("/Default.aspx");
+			Assert.Contains("<iframe title=\"Shipping Status\" id=\"_SASstpIframe_StoredProcessPart\"", html);
+			Assert.Contains("src=\"http://127.0.0.1:8732/StoredProcess/do?_program=%2fShared+Data%2fOperations%2fShipping+Status\"", html);
+			Assert.Contains("function _GARRETRA_Refresh__SASstpIframe_StoredProcessPart()", html);
+			Assert.Contains("src=\"http://127.0.0.1:8732/VisualAnalyticsViewer/?reportPath=%2fShared+Data%2fSales&reportName=Revenue+by+Region&reportViewOnly=true&appSwitcherDisabled=true\"", html);
+			Assert.Contains("<tr><td>Description:</td><td>Revenue per region and month</td></tr>", html);
+			Assert.Contains("<tr><td>Created:</td><td>Alice Archer, ", html);
+			Assert.Contains("<tr><td>Last modified:</td><td>Bob Baker, ", html);
+			Assert.Contains("title=\"Revenue by Region\">/Shared Data/Sales/Revenue by Region</a>", html);
+			Assert.True(DateTime.Now < new DateTime(2032, 11, 1));
+			Assert.DoesNotContain("GARRETRA Web Parts expire", html);
+		}
+
+		static GARRETRAContentWebPart Part(string type, string path, string profile = "1")
+		{
+			return new GARRETRAContentWebPart { ID = "Part", Title = "T", ProfileID = profile, ContentType = type, ContentFullPath = path };
+		}
+
+		[Fact]
+		public void ProfileChoice()
+		{
+			F.Run(ProfileChoiceInSite);
+		}
+
+		static void ProfileChoiceInSite()
+		{
+			WebFixture.Request();
+			Assert.False(Part("StoredProcesses", "/x", "42").IsProfileNotDefined);
+			using (var pm = new ProfileManager(HttpContext.Current))
+			{
+				Assert.Equal(new[] { "-1", "1", "2" }, pm.getProfiles().ConvertAll(p => p.ProfileID));
+				MDProfile bob = pm.getProfile("2");
+				Assert.Equal("trustpw", bob.GARRETRATrustPW);
+				Assert.Equal("bob", bob.getConnectionInfo().User);
+				Assert.Equal("alice", pm.getProfile("1").getConnectionInfo().User);
+				Assert.Null(pm.getProfile("42"));
+			}
+		}
+
+		[Fact]
+		public void ContentPathChecks()
+		{
+			Assert.True(Utilities.CheckMaxLen(new string('a', 2048)));
+			Assert.False(Utilities.CheckMaxLen(new string('a', 2049)));
+			Assert.True(Utilities.CheckStartsWith("/Shared Data/x"));
+			Assert.True(Utilities.CheckStartsWith("SBIP://METASERVER/Shared Data/x"));
+			Assert.False(Utilities.CheckStartsWith("Shared Data/x"));
+			Assert.True(Utilities.CheckValidChars("/Shared Data/Revenue (2018), v1"));
+			Assert.False(Utilities.CheckValidChars("/a<b"));
+			Assert.True(Utilities.IsBirdReport("birdreports"));
+			Assert.False(Utilities.IsStoredProcess("BirdReports"));
+		}
+
+		[Fact]
+		public void OlderReportPathLogsOnThroughTheLogonManager()
+		{
+			F.Run(OlderReportPathInSite);
+		}
+
+		static void OlderReportPathInSite()
+		{
+			WebFixture.Request();
+			var part = Part("BirdReports", "/Shared Data/Sales/Revenue by Region");
+			string url = Utilities.BirdReportUrl(part);
+			Assert.StartsWith("http://127.0.0.1:8732/VisualAnalyticsViewer/?_sasapp=VisualAnalyticsViewer6.4&ticket=", url);
+			Assert.EndsWith("&reportPath=%2fShared+Data%2fSales&reportName=Revenue+by+Region", url);
+
+			var refused = new BirdReportService(part.metaDataProfile, "alice");
+			Assert.Throws<SecurityException>(() => refused.RedirectedURI);
+		}
+
+		[Fact]
+		public void DashboardSessionAndRendering()
+		{
+			F.Run(DashboardInSite);
+		}
+
+		static void DashboardInSite()
+		{
+			WebFixture.Request();
+			var part = Part("Dashboards", "/Shared Data/Sales/Sales Overview");
+			var service = new DashboardService(part, Utilities.IsDashboard44orLater(part.metaDataProfile)) { Username = "alice" };
+			string html = service.RenderDashboard(part.ContentFullPath, "Part", "alice", "en-US");
+			Assert.False(string.IsNullOrEmpty(service.SessionID));
+			Assert.Contains("<table style=\"height:100%\" ", html);
+			Assert.Contains("<td>Sales Overview</td>", html);
+
+			// Without a user to name, the dashboard server refuses the session.
+			service.Username = string.Empty;
+			HttpContext.Current = null;
+			Assert.Throws<SecurityException>(() => service.Connect());
+		}
+	}
+}
