@@ -10,6 +10,9 @@ using System.Web.Hosting;
 using GARRETRA.WebParts.Utilities;
 using Xunit;
 
+// The fixtures open WCF hosts and HTTP listeners in this process, which Mono does not allow at the same time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace GARRETRA.Tests
 {
 	/// <summary>
@@ -109,14 +112,22 @@ namespace GARRETRA.Tests
 	/// <summary>Lives in the site's application domain and runs requests there.</summary>
 	public sealed class WebHost : MarshalByRefObject
 	{
+		/// <summary>A GET of a page anywhere in the site (SimpleWorkerRequest alone takes what follows the page's first '/' as path info).</summary>
 		sealed class Request : SimpleWorkerRequest
 		{
+			readonly string _path;
 			readonly ManualResetEvent _done = new ManualResetEvent(false);
 			readonly MemoryStream _body = new MemoryStream();
 
-			public Request(string page, string query) : base(page, query, TextWriter.Null)
+			public Request(string path, string query) : base("Default.aspx", query, TextWriter.Null)
 			{
+				_path = path;
 			}
+
+			public override string GetUriPath() { return _path; }
+			public override string GetFilePath() { return _path; }
+			public override string GetPathInfo() { return string.Empty; }
+			public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _path.Substring(1)); }
 
 			public override void SendResponseFromMemory(byte[] data, int length)
 			{
@@ -137,7 +148,7 @@ namespace GARRETRA.Tests
 
 		public byte[] Get(string pathAndQuery)
 		{
-			string[] parts = pathAndQuery.TrimStart('/').Split(new[] { '?' }, 2);
+			string[] parts = pathAndQuery.Split(new[] { '?' }, 2);
 			var request = new Request(parts[0], parts.Length > 1 ? parts[1] : string.Empty);
 			HttpRuntime.ProcessRequest(request);
 			return request.Wait();

@@ -22,8 +22,9 @@
     <form id="GARRETRAFileSelectorForm" runat="server">
         <asp:Label ID="ErrorLabel" runat="server" ForeColor="Red" Visible="false" />
         <div style="height:320px; overflow:auto;">
-            <GARRETRA:ExtendedTreeView ID="FileTree" runat="server" ExpandDepth="0" PopulateNodesFromClient="false"
-                OnTreeNodePopulate="FileTree_TreeNodePopulate" />
+            <%-- Every expand posts back, so a folder is filled on the server and its nodes kept in view state. --%>
+            <GARRETRA:ExtendedTreeView ID="FileTree" runat="server" ExpandDepth="0" EnableClientScript="false"
+                PopulateNodesFromClient="false" SelectedNodeStyle-Font-Bold="true" OnTreeNodePopulate="FileTree_TreeNodePopulate" />
         </div>
         <div style="text-align:right;">
             <input type="button" value="<%= Localized("FileSelectorOK") %>" onclick="GARRETRA_ok();" />
