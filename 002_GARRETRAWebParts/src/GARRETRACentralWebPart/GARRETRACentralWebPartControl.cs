@@ -213,8 +213,7 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
             {
                 path = path.Substring(0, path.LastIndexOf('('));
             }
-            int index = path.LastIndexOf('/');
-            return string.Format("{0}/?reportPath={1}&reportName={2}", viewer, HttpUtility.UrlEncode(path.Substring(0, index)), HttpUtility.UrlEncode(path.Substring(index + 1)));
+            return viewer + "/?" + Utilities.Utilities.ReportQuery(path);
         }
 
         #endregion //Items

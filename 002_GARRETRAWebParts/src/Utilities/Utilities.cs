@@ -308,7 +308,10 @@ namespace GARRETRA.WebParts.Utilities
             return VAViewer62Url("/?" + ReportQuery(fullPath), profile);
         }
 
-        private static string ReportQuery(string fullPath)
+        /// <summary>
+        /// The viewer's query naming a report given by its full path.
+        /// </summary>
+        internal static string ReportQuery(string fullPath)
         {
             int index = fullPath.LastIndexOf("/");
             return string.Format("reportPath={0}&reportName={1}", HttpUtility.UrlEncode(fullPath.Substring(0, index)), HttpUtility.UrlEncode(fullPath.Substring(index + 1)));
