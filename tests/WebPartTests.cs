@@ -1,7 +1,12 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using GARRETRA.WebParts.GARRETRACentralWebPart;
+using Microsoft.SharePoint.WebPartPages;
 using GARRETRA.WebParts.GARRETRAContentWebPart;
 using GARRETRA.WebParts.Utilities;
 using GARRETRA.WebParts.WebPartsCommon;
@@ -59,6 +64,48 @@ namespace GARRETRA.Tests
 				Assert.Equal("alice", pm.getProfile("1").getConnectionInfo().User);
 				Assert.Null(pm.getProfile("42"));
 			}
+		}
+
+		[Fact]
+		public void ProfileNotFoundPreviewAndEditorProfiles()
+		{
+			F.Run(ProfileNotFoundPreviewAndEditorInSite);
+		}
+
+		sealed class CentralEditor : GARRETRACentralEditorPart
+		{
+			public DropDownList Profiles
+			{
+				get { EnsureChildControls(); return ConnNameDropdown; }
+			}
+		}
+
+		static void ProfileNotFoundPreviewAndEditorInSite()
+		{
+			WebFixture.Request();
+			string list = Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data/ProfileList.xml");
+			string saved = File.ReadAllText(list);
+			try
+			{
+				// Neither the part's profile nor the default one.
+				File.WriteAllText(list, saved.Replace("ProfileID=\"-1\"", "ProfileID=\"-2\""));
+				var part = Part("StoredProcesses", "/x", "42");
+				Assert.True(part.IsProfileNotDefined);
+				Assert.Contains("The connection profile was not found.", ((LiteralControl)part.Controls[0]).Text);
+			}
+			finally
+			{
+				File.WriteAllText(list, saved);
+			}
+
+			var central = new GARRETRACentralWebPart();
+			new WebPartPreview().Controls.Add(central);
+			central.FindControl("none");
+			Assert.Equal("GARRETRA Central shows your favorite and recent reports.", ((Literal)central.Controls[0]).Text);
+
+			ListItemCollection profiles = new CentralEditor().Profiles.Items;
+			Assert.Equal(new[] { "-1", "1", "2" }, profiles.Cast<ListItem>().Select(i => i.Value));
+			Assert.Equal("Sales server", profiles[1].Text);
 		}
 
 		[Fact]
