@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -19,7 +20,8 @@ namespace GARRETRA.Tests
 	/// The example site as the start script lays it out (bin, web.config, the page, /_Layouts, /_ControlTemplates),
 	/// hosted in an ASP.NET application domain of this process, with the service hosted as examples/ServiceHost
 	/// hosts it and the BI web applications stand-in at the sample repository's address. The profile list carries
-	/// this run's service URL.
+	/// this run's service URL, and a profile "3" of a server before Visual Analytics 6.2 (OlderServer/), whose
+	/// service host runs in a process of its own with that server's repository.
 	/// </summary>
 	public sealed class WebFixture : IDisposable
 	{
@@ -28,14 +30,24 @@ namespace GARRETRA.Tests
 		readonly TcpListener _biWebApps;
 		readonly WebHost _web;
 		readonly string _site;
+		readonly Process _olderServer;
 
-		public WebFixture()
+		static string FreeServiceUrl()
 		{
 			var l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
-			ServiceUrl = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/GARRETRAWebPartsService";
+			string url = "http://127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port + "/GARRETRAWebPartsService";
 			l.Stop();
+			return url;
+		}
+
+		public WebFixture()
+		{
+			ServiceUrl = FreeServiceUrl();
 			_host = GARRETRA.Examples.Program.Open(ServiceUrl);
+			// Once the BI web applications stand-in uses Mono's System.Web in this domain, System.Web's configuration
+			// system takes the domain's place, without its appSettings: the service loads its repository before that.
+			new GARRETRA.WebPartsService.Service().TestConnection(new GARRETRA.WebPartsService.ConnectionInfo { Machine = "localhost", Port = 8561, User = "alice", TrustedUser = "garretratrust", Password = "trustpw" });
 			_biWebApps = GARRETRA.Stubs.BIWebApps.Program.Start("http://127.0.0.1:8732/");
 
 			string root = AppDomain.CurrentDomain.BaseDirectory;
@@ -45,9 +57,20 @@ namespace GARRETRA.Tests
 			}
 			string example = Path.Combine(root, "examples/SharePointSite");
 			_site = Path.Combine(Path.GetTempPath(), "garretra-tests-" + Guid.NewGuid().ToString("N"));
+			string bin = AppDomain.CurrentDomain.BaseDirectory, older = Path.Combine(_site, "OlderServer"), olderUrl = FreeServiceUrl();
+			Copy(Path.Combine(bin, "OlderServer"), older);
+			foreach (string file in new[] { "ServiceHost.exe", "GARRETRA.WebPartsService.dll", "GARRETRA.Stubs.dll" })
+			{
+				File.Copy(Path.Combine(bin, file), Path.Combine(older, file));
+			}
+			File.WriteAllText(Path.Combine(older, "ServiceHost.exe.config"), File.ReadAllText(Path.Combine(bin, "ServiceHost.exe.config"))
+				.Replace("http://127.0.0.1:8731/GARRETRAWebPartsService", olderUrl).Replace("SampleRepository/", string.Empty));
+			_olderServer = Process.Start(new ProcessStartInfo("mono", "ServiceHost.exe") { WorkingDirectory = older, UseShellExecute = false, RedirectStandardOutput = true });
+			_olderServer.StandardOutput.ReadLine();		// "... listening on ..."
 			Copy(example, _site);
 			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/Layouts"), Path.Combine(_site, "_Layouts"));
 			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/ControlTemplates"), Path.Combine(_site, "_ControlTemplates"));
+			File.Copy(Path.Combine(older, "OlderReport.aspx"), Path.Combine(_site, "OlderReport.aspx"));
 			Directory.CreateDirectory(Path.Combine(_site, "bin"));
 			foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
 			{
@@ -57,7 +80,9 @@ namespace GARRETRA.Tests
 			File.WriteAllText(profiles, File.ReadAllText(profiles).Replace("http://127.0.0.1:8731/GARRETRAWebPartsService", ServiceUrl)
 				.Replace("</List>", "<Item ProfileID=\"2\" ProfileName=\"As Bob\" ServiceUrl=\"" + ServiceUrl
 					+ "\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
-					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"bob\" /></List>"));
+					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"bob\" /><Item ProfileID=\"3\" ProfileName=\"Older server\" ServiceUrl=\"" + olderUrl
+					+ "\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
+					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"\" /></List>"));
 
 			_web = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", _site);
 		}
@@ -80,7 +105,13 @@ namespace GARRETRA.Tests
 
 		public byte[] GetBytes(string pathAndQuery)
 		{
-			return _web.Get(pathAndQuery);
+			return _web.Get(pathAndQuery, false);
+		}
+
+		/// <summary>Requests a page as Get does; the response's headers ("Name: value" lines) come before it.</summary>
+		public string GetWithHeaders(string pathAndQuery)
+		{
+			return Encoding.UTF8.GetString(_web.Get(pathAndQuery, true));
 		}
 
 		/// <summary>Runs a static test method inside the site's application domain.</summary>
@@ -99,6 +130,7 @@ namespace GARRETRA.Tests
 		{
 			_biWebApps.Stop();
 			_host.Close();
+			_olderServer.Kill();
 			try
 			{
 				Directory.Delete(_site, true);
@@ -118,6 +150,7 @@ namespace GARRETRA.Tests
 			readonly string _path;
 			readonly ManualResetEvent _done = new ManualResetEvent(false);
 			readonly MemoryStream _body = new MemoryStream();
+			readonly StringBuilder _head = new StringBuilder();
 
 			public Request(string path, string query) : base("Default.aspx", query, TextWriter.Null)
 			{
@@ -129,6 +162,16 @@ namespace GARRETRA.Tests
 			public override string GetPathInfo() { return string.Empty; }
 			public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _path.Substring(1)); }
 
+			public override void SendKnownResponseHeader(int index, string value)
+			{
+				SendUnknownResponseHeader(GetKnownResponseHeaderName(index), value);
+			}
+
+			public override void SendUnknownResponseHeader(string name, string value)
+			{
+				_head.Append(name).Append(": ").Append(value).Append("\r\n");
+			}
+
 			public override void SendResponseFromMemory(byte[] data, int length)
 			{
 				_body.Write(data, 0, length);
@@ -139,19 +182,19 @@ namespace GARRETRA.Tests
 				_done.Set();
 			}
 
-			public byte[] Wait()
+			public byte[] Wait(bool withHeaders)
 			{
 				_done.WaitOne(TimeSpan.FromMinutes(2));
-				return _body.ToArray();
+				return withHeaders ? Encoding.UTF8.GetBytes(_head + "\r\n").Concat(_body.ToArray()).ToArray() : _body.ToArray();
 			}
 		}
 
-		public byte[] Get(string pathAndQuery)
+		public byte[] Get(string pathAndQuery, bool withHeaders)
 		{
 			string[] parts = pathAndQuery.Split(new[] { '?' }, 2);
 			var request = new Request(parts[0], parts.Length > 1 ? parts[1] : string.Empty);
 			HttpRuntime.ProcessRequest(request);
-			return request.Wait();
+			return request.Wait(withHeaders);
 		}
 
 		public void Run(CrossAppDomainDelegate test)

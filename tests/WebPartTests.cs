@@ -57,7 +57,7 @@ namespace GARRETRA.Tests
 			Assert.False(Part("StoredProcesses", "/x", "42").IsProfileNotDefined);
 			using (var pm = new ProfileManager(HttpContext.Current))
 			{
-				Assert.Equal(new[] { "-1", "1", "2" }, pm.getProfiles().ConvertAll(p => p.ProfileID));
+				Assert.Equal(new[] { "-1", "1", "2", "3" }, pm.getProfiles().ConvertAll(p => p.ProfileID));
 				MDProfile bob = pm.getProfile("2");
 				Assert.Equal("trustpw", bob.GARRETRATrustPW);
 				Assert.Equal("bob", bob.getConnectionInfo().User);
@@ -104,7 +104,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("GARRETRA Central shows your favorite and recent reports.", ((Literal)central.Controls[0]).Text);
 
 			ListItemCollection profiles = new CentralEditor().Profiles.Items;
-			Assert.Equal(new[] { "-1", "1", "2" }, profiles.Cast<ListItem>().Select(i => i.Value));
+			Assert.Equal(new[] { "-1", "1", "2", "3" }, profiles.Cast<ListItem>().Select(i => i.Value));
 			Assert.Equal("Sales server", profiles[1].Text);
 		}
 
@@ -123,21 +123,36 @@ namespace GARRETRA.Tests
 		}
 
 		[Fact]
-		public void OlderReportPathLogsOnThroughTheLogonManager()
+		public void ReportOnAServerBeforeVA62LogsOnThroughTheLogonManager()
 		{
-			F.Run(OlderReportPathInSite);
+			// Profile 3: viewer and logon manager 6.1, no VA transport, so no shared link either.
+			string html = F.Get("/OlderReport.aspx");
+			const string viewer = "http://127.0.0.1:8732/VisualAnalyticsViewer/?reportPath=%2fShared+Data%2fSales&reportName=Revenue+by+Region";
+			Assert.Matches("src=\"http://127.0.0.1:8732/VisualAnalyticsViewer/\\?_sasapp=VisualAnalyticsViewer6.1&ticket=ST-[0-9a-f]+&reportPath=%2fShared\\+Data%2fSales&reportName=Revenue\\+by\\+Region\"", html);
+			Assert.Contains("<td><a href=\"" + viewer + "\" target=\"_blank\">", html);
+			Assert.Contains("<tr><td>Location:</td><td><a href=\"" + viewer + "\" target=\"_blank\" title=\"Revenue by Region\">/Shared Data/Sales/Revenue by Region</a>", html);
+			Assert.Contains("<tr><td>Created:</td><td>Alice Archer, ", html);
 		}
 
-		static void OlderReportPathInSite()
+		[Fact]
+		public void ReportLogonRefusedWithoutPassword()
+		{
+			F.Run(ReportLogonRefusedInSite);
+		}
+
+		static void ReportLogonRefusedInSite()
 		{
 			WebFixture.Request();
-			var part = Part("BirdReports", "/Shared Data/Sales/Revenue by Region");
-			string url = Utilities.BirdReportUrl(part);
-			Assert.StartsWith("http://127.0.0.1:8732/VisualAnalyticsViewer/?_sasapp=VisualAnalyticsViewer6.4&ticket=", url);
-			Assert.EndsWith("&reportPath=%2fShared+Data%2fSales&reportName=Revenue+by+Region", url);
-
-			var refused = new BirdReportService(part.metaDataProfile, "alice");
+			var refused = new BirdReportService(Part("BirdReports", "/Shared Data/Sales/Revenue by Region").metaDataProfile, "alice");
 			Assert.Throws<SecurityException>(() => refused.RedirectedURI);
+		}
+
+		[Fact]
+		public void ExampleDashboardPageRunsThePartsPageTask()
+		{
+			string response = F.GetWithHeaders("/Dashboard.aspx");
+			Assert.Matches("Set-Cookie: GARRETRAContentWebPartsSettings=SessionID=S[0-9a-f]+&", response);
+			Assert.Contains("<tr><td>Sales Overview</td><td>SBIP://METASERVER/Shared Data/Sales/Sales Overview</td><td>alice</td></tr>", response);
 		}
 
 		[Fact]

@@ -554,12 +554,12 @@ namespace GARRETRA.WebParts.Utilities
         }
 
         /// <summary>
-        /// Gets the connection info.
+        /// Gets the connection info of curUser when it is set, else of the current SharePoint user.
         /// </summary>
         /// <returns></returns>
         public GARRETRA.WebParts.ObroVikService.ConnectionInfo getConnectionInfo()
         {
-            string curUser = Utilities.GetCurrentSharePointUserID();
+            string curUser = string.IsNullOrEmpty(this.curUser) ? Utilities.GetCurrentSharePointUserID() : this.curUser;
             return this.getConnectionInfo(curUser);
         }
 

@@ -222,7 +222,12 @@ namespace GARRETRA.WebParts.Utilities
             using (ServiceClient client = GetServiceClient(profile.ServiceUrl))
             {
                 string url = client.GetSharedUrl(out errorMessage, profile.getConnectionInfo(), path);
-                CheckErrorMessage(errorMessage);
+                if (!string.IsNullOrEmpty(errorMessage))
+                {
+                    // A server without a VA transport has no shared links; the caller falls back to the viewer.
+                    LogMsg(logidbase + 2, TraceSeverity.Medium, "ObroVik: Utilities - GetSharedUrl: " + errorMessage);
+                    return string.Empty;
+                }
                 return url;
             }
         }
@@ -301,11 +306,11 @@ namespace GARRETRA.WebParts.Utilities
         }
 
         /// <summary>
-        /// The viewer's URL for a report given by its full path.
+        /// The newest viewer's URL, of any release, for a report given by its full path.
         /// </summary>
         public static string GetVAUrl(string fullPath, MDProfile profile)
         {
-            return VAViewer62Url("/?" + ReportQuery(fullPath), profile);
+            return GetWebAppUrlMinVer(VAViewerDirective, string.Empty, profile) + "/?" + ReportQuery(fullPath);
         }
 
         /// <summary>
