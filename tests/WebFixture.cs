@@ -77,12 +77,10 @@ namespace GARRETRA.Tests
 				File.Copy(dll, Path.Combine(_site, "bin", Path.GetFileName(dll)));
 			}
 			string profiles = Path.Combine(_site, "App_Data/ProfileList.xml");
+			string item = "<Item ProfileID=\"{0}\" ProfileName=\"{1}\" ServiceUrl=\"{2}\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
+				+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"{3}\" />";
 			File.WriteAllText(profiles, File.ReadAllText(profiles).Replace("http://127.0.0.1:8731/GARRETRAWebPartsService", ServiceUrl)
-				.Replace("</List>", "<Item ProfileID=\"2\" ProfileName=\"As Bob\" ServiceUrl=\"" + ServiceUrl
-					+ "\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
-					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"bob\" /><Item ProfileID=\"3\" ProfileName=\"Older server\" ServiceUrl=\"" + olderUrl
-					+ "\" Server=\"localhost\" ServerPort=\"8561\" GARRETRATrustUser=\"garretratrust\" GARRETRATrustPW=\""
-					+ ProfileManager.EncryptPW("trustpw") + "\" ImpersonationID=\"\" /></List>"));
+				.Replace("</List>", string.Format(item, 2, "As Bob", ServiceUrl, "bob") + string.Format(item, 3, "Older server", olderUrl, string.Empty) + "</List>"));
 
 			_web = (WebHost)ApplicationHost.CreateApplicationHost(typeof(WebHost), "/", _site);
 		}
