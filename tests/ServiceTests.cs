@@ -40,8 +40,8 @@ namespace GARRETRA.Tests
 	}
 
 	/// <summary>
-	/// GetFavorites as a generated client sees it: the service's VAFavoriteInfo has get-only
-	/// collections, which a client cannot deserialize into.
+	/// GetFavorites as a generated client sees it: the service's VAFavoriteInfo keeps its folders
+	/// private.
 	/// </summary>
 	[ServiceContract(Name = "IService")]
 	public interface IServiceFavorites
@@ -102,7 +102,7 @@ namespace GARRETRA.Tests
 			FolderInfo sales = S.GetFolderInfo(out err, Ci(), Sales, FolderInfo.FileTypes.All);
 			Assert.Equal("", err);
 			Assert.Equal(new[] { "Archive" }, sales.Folders);
-			Assert.Equal(new[] { "Sales Overview|Alice Archer|Dashboards", "Monthly Revenue|Alice Archer|Indicators",
+			Assert.Equal(new[] { "Sales Overview|Bob Baker|Dashboards", "Monthly Revenue|Alice Archer|Indicators",
 				"Revenue by Region|Bob Baker|BirdReports", "Quarterly Summary|Bob Baker|BirdReports" }, Names(sales));
 			Assert.Equal(new DateTime(2019, 4, 20, 16, 45, 0), sales.FileInfoList[2].LastModified.ToUniversalTime());
 		}
@@ -182,12 +182,15 @@ namespace GARRETRA.Tests
 		}
 
 		[Fact]
-		public void GetSoftwareComponentURIMinVer_TakesTheHighestVersionAsString()
+		public void GetSoftwareComponentURIMinVer_TakesTheHighestVersion()
 		{
 			// 6.4 is listed before 6.1: the highest wins, not the last qualifying
 			Assert.Equal(LogonManager, S.GetSoftwareComponentURIMinVer(out err, Ci(), "LogonManager", "6.0"));
 			Assert.Null(S.GetSoftwareComponentURIMinVer(out err, Ci(), "LogonManager", "6.5"));
-			Assert.Equal(LogonManager, S.GetSoftwareComponentURIMinVer(out err, Ci(), "LogonManager", "10.0"));
+			Assert.Null(S.GetSoftwareComponentURIMinVer(out err, Ci(), "LogonManager", "10.0"));
+			// versions are numbers: 10.1 is above 9.4, by URL and by name
+			Assert.Equal("http://127.0.0.1:8732/StoredProcess", S.GetSoftwareComponentURIMinVer(out err, Ci(), "StoredProcessWebApp", "9.4"));
+			Assert.Equal("StoredProcessWebApp10.1", S.GetSoftwareComponentName(out err, Ci(), "StoredProcessWebApp", "9.4"));
 			Assert.Equal("", err);
 		}
 

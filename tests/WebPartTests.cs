@@ -151,7 +151,8 @@ namespace GARRETRA.Tests
 		public void ExampleDashboardPageRunsThePartsPageTask()
 		{
 			string response = F.GetWithHeaders("/Dashboard.aspx");
-			Assert.Matches("Set-Cookie: GARRETRAContentWebPartsSettings=SessionID=S[0-9a-f]+&", response);
+			Assert.Matches("Set-Cookie: GARRETRAContentWebPartsSettings=SessionID=[A-Za-z0-9_-]+&", response);
+			Assert.DoesNotMatch("SessionID=S[0-9a-f]+&", response);
 			Assert.Contains("<tr><td>Sales Overview</td><td>SBIP://METASERVER/Shared Data/Sales/Sales Overview</td><td>alice</td></tr>", response);
 		}
 
@@ -171,10 +172,54 @@ namespace GARRETRA.Tests
 			Assert.Contains("<table style=\"height:100%\" ", html);
 			Assert.Contains("<td>Sales Overview</td>", html);
 
+			// A claims user id reaches the dashboard server whole.
+			service = new DashboardService(part, true) { Username = "i:0#.w|alice" };
+			Assert.Contains("<td>i:0#.w|alice</td>", service.RenderDashboard(part.ContentFullPath, "Part", "alice", "en-US"));
+
 			// Without a user to name, the dashboard server refuses the session.
 			service.Username = string.Empty;
 			HttpContext.Current = null;
 			Assert.Throws<SecurityException>(() => service.Connect());
+		}
+
+		[Fact]
+		public void DashboardSessionCookieServesItsOwnUserOnly()
+		{
+			F.Run(DashboardCookieInSite);
+		}
+
+		/// <summary>A dashboard of profile 3, whose dashboard server is before 4.4: a session from the cookie is used as it stands.</summary>
+		static DashboardService OlderDashboard(string cookieSessionID, string user)
+		{
+			WebFixture.Request();
+			if (cookieSessionID != null)
+			{
+				var cookie = new HttpCookie("GARRETRAContentWebPartsSettings");
+				cookie["SessionID"] = cookieSessionID;
+				cookie["SessionTimeout"] = Convert.ToString(DateTime.Now.AddMinutes(5).Ticks);
+				cookie["Server"] = "localhost";
+				cookie["Port"] = "8561";
+				HttpContext.Current.Request.Cookies.Add(cookie);
+			}
+			var part = Part("Dashboards", "/Shared Data/Sales/Sales Overview", "3");
+			return new DashboardService(part, Utilities.IsDashboard44orLater(part.metaDataProfile)) { Username = user };
+		}
+
+		static void DashboardCookieInSite()
+		{
+			DashboardService bob = OlderDashboard(null, "bob");
+			bob.Connect();
+			// Bob's session, plain or kept for bob, does not serve the current user, alice.
+			foreach (string value in new[] { bob.SessionID, DashboardService.ProtectSessionID(bob.SessionID, "bob") })
+			{
+				string html = OlderDashboard(value, "alice").RenderDashboard("/Shared Data/Sales/Sales Overview", "Part", "alice", "en-US");
+				Assert.Contains("<td>Sales Overview</td><td>SBIP://METASERVER/Shared Data/Sales/Sales Overview</td><td>alice</td>", html);
+			}
+
+			// The cookie the part keeps for alice's session brings that session back.
+			DashboardService alice = OlderDashboard(null, "alice");
+			alice.Connect();
+			Assert.Equal(alice.SessionID, OlderDashboard(DashboardService.ProtectSessionID(alice.SessionID, "alice"), "alice").SessionID);
 		}
 	}
 }

@@ -38,11 +38,9 @@ namespace GARRETRA.WebPartsService
 
 			if (item.ResponsibleParties != null && item.ResponsibleParties.Count > 0)
 			{
+				string owner = null;
 				foreach (var rp in item.ResponsibleParties)
 				{
-					// owner is reset for each party, so the owner fallback below only takes effect
-					// on the iteration that saw the "owner" role.
-					string owner = null;
 					switch (rp.Role.ToLower(CultureInfo.InvariantCulture))
 					{
 						case "modified by":
@@ -66,12 +64,12 @@ namespace GARRETRA.WebPartsService
 							break;
 						}
 					}
-					// When no "modified by" or "created by" role has been seen yet, mby takes the
-					// owner's name, or null if this party was not the owner.
-					if (string.IsNullOrEmpty(mby))
-					{
-						mby = owner;
-					}
+				}
+				// When no "modified by" or "created by" role gave a name, mby takes the owner's
+				// name, or null if no party was the owner.
+				if (string.IsNullOrEmpty(mby))
+				{
+					mby = owner;
 				}
 
 			}
@@ -88,12 +86,16 @@ namespace GARRETRA.WebPartsService
 			DirectoryService dirService = new DirectoryService();
 			try
 			{
-				// always reset the GARRETRA_IOM_PROXYLIST environment variable
-				System.Environment.SetEnvironmentVariable("GARRETRA_IOM_PROXYLIST", "");
+				// always set the GARRETRA_IOM_PROXYLIST environment variable: the configured list,
+				// or reset when none is configured, so a concurrent login never sees it cleared
 				string proxyList = ConfigurationManager.AppSettings.Get("GARRETRA_IOM_PROXYLIST");
 				if (!string.IsNullOrEmpty(proxyList))
 				{
 					System.Environment.SetEnvironmentVariable("GARRETRA_IOM_PROXYLIST", proxyList);
+				}
+				else
+				{
+					System.Environment.SetEnvironmentVariable("GARRETRA_IOM_PROXYLIST", "");
 				}
 
 				if (string.IsNullOrEmpty(info.User))
@@ -119,13 +121,19 @@ namespace GARRETRA.WebPartsService
 			}
 			catch (MetadataException ex)
 			{
-				// Only a MetadataException with an inner exception is rethrown, as that inner
-				// exception. One without an inner exception is swallowed, and the unconnected
-				// service is still returned.
+				// A MetadataException with an inner exception is rethrown as that inner
+				// exception, one without it as itself; the unconnected service is disposed.
+				dirService.Dispose();
 				if (ex.InnerException != null)
 				{
 					throw ex.InnerException;
 				}
+				throw;
+			}
+			catch
+			{
+				dirService.Dispose();
+				throw;
 			}
 
 			dirService.Clear();
@@ -385,12 +393,15 @@ namespace GARRETRA.WebPartsService
 				else
 				{
 
-					// This reuses errorMessage, so a lookup error here is overwritten by the "not
-					// found" text when the URI comes back empty.
+					// This reuses errorMessage; the "not found" text is used only when the lookup
+					// itself reported no error.
 					string logonmanager = GetSoftwareComponentURIMinVer(out errorMessage, connectionInfo, "LogonManager", componentVersion);
 					if (string.IsNullOrEmpty(logonmanager))
 					{
-						errorMessage = "Logon manager URI not found";
+						if (string.IsNullOrEmpty(errorMessage))
+						{
+							errorMessage = "Logon manager URI not found";
+						}
 					}
 					else
 					{
@@ -459,7 +470,7 @@ namespace GARRETRA.WebPartsService
 						}
 					case FolderInfo.FileTypes.BirdReports:
 						{
-							fullPath += "(Report)";
+							fullPath += "(Report.bi)";
 							break;
 						}
 					default:
@@ -627,14 +638,15 @@ namespace GARRETRA.WebPartsService
 			{
 				string u = connectionInfo.User;
 				connectionInfo.User = string.Empty;
-				// This connection is never disposed, unlike the ones in the other methods.
-				DirectoryService svc = Connect(connectionInfo);
-				AuthToken token = svc.Broker.AuthenticationManager.GetOTP(u);
+				using (DirectoryService svc = Connect(connectionInfo))
+				{
+					AuthToken token = svc.Broker.AuthenticationManager.GetOTP(u);
 
-				connectionInfo.User = token.User;
-				connectionInfo.Password = token.Password;
+					connectionInfo.User = token.User;
+					connectionInfo.Password = token.Password;
 
-				return token.Password;
+					return token.Password;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -728,7 +740,7 @@ namespace GARRETRA.WebPartsService
 		/// <summary>
 		/// Picks a component URL. The last entry whose version is at or above minVer wins. When no
 		/// versioned entry qualifies, an unversioned entry is used: the first one, or a later one
-		/// whose Name sorts higher. Versions are compared as strings, so "10.0" sorts below "6.4".
+		/// whose Name sorts higher. Versions are compared by CompareVersions, so "10.0" is above "6.4".
 		/// </summary>
 		private string GetSoftwareComponentUriWithLatestVersion(ReadOnlyCollection<Dictionary<string, string>> comps, string minVer)
 		{
@@ -754,7 +766,7 @@ namespace GARRETRA.WebPartsService
 				else
 				{
 					var ver = item["SoftwareVersion"];
-					if (ver.CompareTo(latestVer) >= 0)
+					if (CompareVersions(ver, latestVer) >= 0)
 					{
 						url = item["URL"];
 						latestVer = ver;
@@ -763,6 +775,16 @@ namespace GARRETRA.WebPartsService
 			}
 
 			return url;
+		}
+
+		/// <summary>
+		/// Compares two versions number by number ("10.0" is above "6.4"); a value that is not a
+		/// version, such as an empty minimum, is compared as a string.
+		/// </summary>
+		private static int CompareVersions(string ver, string other)
+		{
+			Version v, o;
+			return Version.TryParse(ver, out v) && Version.TryParse(other, out o) ? v.CompareTo(o) : ver.CompareTo(other);
 		}
 
 		/// <summary>
@@ -801,7 +823,7 @@ namespace GARRETRA.WebPartsService
 							else
 							{
 								var ver = item["SoftwareVersion"];
-								if (ver.CompareTo(minVersion) >= 0)
+								if (CompareVersions(ver, minVersion) >= 0)
 								{
 									componentName = item["Name"];
 									minVersion = ver;

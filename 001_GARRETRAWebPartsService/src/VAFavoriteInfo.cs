@@ -30,12 +30,12 @@ namespace GARRETRA.WebPartsService
         }
         #endregion
         #region props
-        [DataMember] public IList<VAReportInfo> reports { get { return _reports; } }
+        [DataMember] public IList<VAReportInfo> reports { get { return _reports; } private set { _reports = new List<VAReportInfo>(value); } }
         /// <summary>
         /// This property is private yet still serialized, because DataContractSerializer honours
         /// DataMember regardless of access.
         /// </summary>
-        [DataMember] IList<VAFolderInfo> folders { get { return _folders; } }
+        [DataMember] IList<VAFolderInfo> folders { get { return _folders; } set { _folders = new List<VAFolderInfo>(value); } }
         #endregion
 
         #region fields

@@ -6,7 +6,7 @@
 // (sample http://127.0.0.1:8732/); every answer is made from what the request sends, and the session
 // ids and tickets it issues are kept in memory only.
 // A plain TcpListener speaking HTTP/1.1, not an HttpListener: Mono's HttpListener refuses (411) a POST
-// without Content-Length, which is what Mono's HttpWebRequest sends for BirdReportService's Logon.do.
+// without Content-Length, which Mono's HttpWebRequest sends for a POST with no body.
 namespace GARRETRA.Stubs.BIWebApps
 {
     using System;
@@ -96,10 +96,12 @@ namespace GARRETRA.Stubs.BIWebApps
                             headers.Add(lines[i].Substring(0, colon).Trim(), lines[i].Substring(colon + 1).Trim());
                     }
                     int length;
+                    string form = string.Empty;
                     if (int.TryParse(headers["Content-Length"], out length))
                     {
-                        byte[] body = new byte[length];                 // read, never used
+                        byte[] body = new byte[length];
                         for (int n = 0, r; n < length && (r = stream.Read(body, n, length - n)) > 0; n += r) { }
+                        form = Encoding.UTF8.GetString(body);
                     }
 
                     string target = requestLine.Length > 1 ? requestLine[1] : "/";
@@ -110,7 +112,7 @@ namespace GARRETRA.Stubs.BIWebApps
 
                     switch (route)
                     {
-                        case "LogonManager/Logon.do": reply = Logon(requestLine[0], query, root); break;
+                        case "LogonManager/Logon.do": reply = Logon(requestLine[0], HttpUtility.ParseQueryString(form), root); break;
                         case "Dashboard/displayDashboard.do": reply = Dashboard(headers, query); break;
                         case "StoredProcess/do": reply = StoredProcess(query); break;
                         case "VisualAnalyticsViewer": reply = Viewer(query); break;
@@ -132,7 +134,8 @@ namespace GARRETRA.Stubs.BIWebApps
         #endregion
 
         #region Web applications
-        // Logon manager: POST Logon.do?ux=&px=&_sasapp= -> 302 to the viewer with a new ticket; no Location when refused.
+        // Logon manager: POST Logon.do with the form ux=&px=&_sasapp= -> 302 to the viewer with a new ticket; no
+        // Location when refused.
         private static Reply Logon(string method, NameValueCollection query, Uri root)
         {
             if (method != "POST")

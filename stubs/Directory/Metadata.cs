@@ -46,9 +46,14 @@ namespace GARRETRA.EC.Directory.Metadata
 		public OMSProvider OMSProvider { get; private set; }
 		public AuthenticationManager AuthenticationManager { get; private set; }
 
-		/// <summary>"/a/b/Name(Type)" or its SBIP form; null when no such object exists.</summary>
+		/// <summary>
+		/// "/a/b/Name(Type)" or its SBIP form; null when no such object exists. The directory names a
+		/// report "(Report.bi)"; "(Report)" is its SBIP form only.
+		/// </summary>
 		public Base GetObject(string path)
 		{
+			if (!path.StartsWith(MetadataServer.SbipPrefix, StringComparison.OrdinalIgnoreCase) && path.EndsWith("(Report)", StringComparison.OrdinalIgnoreCase))
+				return null;
 			return MetadataServer.Resolve(path);
 		}
 	}

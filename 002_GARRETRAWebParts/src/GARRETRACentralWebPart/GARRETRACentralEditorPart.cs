@@ -75,13 +75,14 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
         {
             try
             {
-                // Any exception from building the common editor controls is swallowed, so later
-                // members such as ConnNameDropdown or ErrorDiv may be null; ApplyChanges checks
-                // ErrorDiv for that reason.
+                // An exception from building the common editor controls is logged and not rethrown,
+                // so later members such as ConnNameDropdown or ErrorDiv may be null; ApplyChanges
+                // checks ErrorDiv for that reason.
                 base.CreateChildControls();
             }
-            catch
+            catch (Exception exc)
             {
+                Utilities.Utilities.LogMsg(logidbase + 3, TraceSeverity.Unexpected, "ObroVik: GARRETRACentralEditorPart - CreateChildControls", exc);
             }
         }
         #endregion //CreateChildControls

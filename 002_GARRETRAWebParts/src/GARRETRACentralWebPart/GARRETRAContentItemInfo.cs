@@ -247,9 +247,8 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
             get
             {
                 string res = _contentFullPath;
-                // Throws NullReferenceException when the path was never set, which happens for
-                // items built through the private constructor alone.
-                if (_contentFullPath.Contains("METASERVER"))
+                // A path that was never set is returned as null.
+                if (_contentFullPath != null && _contentFullPath.Contains("METASERVER"))
                 {
                     // The offset 10 is the length of "METASERVER", so only the text after the
                     // first occurrence is returned; for "/x/METASERVER/a/b" the result is "/a/b".
@@ -424,9 +423,8 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
 
         public override bool Equals(object obj)
         {
-            // The cast throws InvalidCastException when obj is of another type, instead of
-            // returning false.
-            return this == (GARRETRAContentItemInfo)obj;
+            // An object of another type is not equal.
+            return this == (obj as GARRETRAContentItemInfo);
         }
 
         public static bool operator ==(GARRETRAContentItemInfo x, GARRETRAContentItemInfo y)
@@ -461,10 +459,9 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
 
         public override int GetHashCode()
         {
-            // Must stay consistent with the == operator by hashing only SBIP; throws
-            // NullReferenceException when SBIP is null, so such items cannot be used as dictionary
-            // or set keys.
-            return this.SBIP.GetHashCode();
+            // Must stay consistent with the == operator by hashing only SBIP; a null SBIP hashes
+            // to 0.
+            return this.SBIP == null ? 0 : this.SBIP.GetHashCode();
         }
     }
 }

@@ -73,7 +73,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
             Utilities.Utilities.LogMsg(logidbase + 3, TraceSeverity.Verbose, strMsg);
             HttpWebRequest hReq = WebRequest.Create(url) as HttpWebRequest;
             hReq.Method = "POST";
-            hReq.ContentType = "text/html;charset=UTF-8";
+            hReq.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
             hReq.Headers["garretra_sharepoint"] = "BIRDREPORT";
             hReq.AllowAutoRedirect = false;
             hReq.Accept = "application/xml";
@@ -92,8 +92,15 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
         public void Connect()
         {
             Utilities.Utilities.LogMsg(logidbase + 4, TraceSeverity.Verbose, "ObroVik: BirdReportService - Connecting to GARRETRA 9.3");
-            string url = string.Format("{0}/Logon.do?ux={1}&px={2}&_sasapp={3}", LogonManagerWebAppUrl, HttpUtility.UrlEncode(this.Username), HttpUtility.UrlEncode(this.Password), HttpUtility.UrlEncode(VaViewerAppName) );
+            // The credentials go in the POST body, never in the URL that servers and proxies log.
+            string url = string.Format("{0}/Logon.do", LogonManagerWebAppUrl);
+            byte[] form = System.Text.Encoding.UTF8.GetBytes(string.Format("ux={0}&px={1}&_sasapp={2}", HttpUtility.UrlEncode(this.Username), HttpUtility.UrlEncode(this.Password), HttpUtility.UrlEncode(VaViewerAppName)));
             HttpWebRequest hReq = GetWebRequest(url);
+            hReq.ContentLength = form.Length;
+            using (System.IO.Stream body = hReq.GetRequestStream())
+            {
+                body.Write(form, 0, form.Length);
+            }
 
             WebResponse response = hReq.GetResponse();
             try

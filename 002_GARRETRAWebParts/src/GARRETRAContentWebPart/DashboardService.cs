@@ -9,6 +9,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
     using System.Security;
     using System.Text;
     using System.Web;
+    using System.Web.Security;
     using System.Web.UI.WebControls;
 
     public class DashboardService
@@ -55,7 +56,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                             (request.Cookies["GARRETRAContentWebPartsSettings"]["Server"] == _profile.ServerName) &&
                             (request.Cookies["GARRETRAContentWebPartsSettings"]["Port"] == Convert.ToString(_profile.ServerPort)))
                         {
-                            this._sessionID = request.Cookies["GARRETRAContentWebPartsSettings"]["SessionID"];
+                            this._sessionID = UnprotectSessionID(request.Cookies["GARRETRAContentWebPartsSettings"]["SessionID"], mainWebPart.Username);
                         }
                     }
                 }
@@ -210,7 +211,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                 db44HTTPUrl = HttpUtility.UrlEncode(db44HTTPUrl);
             }
 
-            string connectUrl = string.Format("{0}/displayDashboard.do?jsr168=1&jsr168user={1}", DashboardWebAppUrl, Username);
+            string connectUrl = string.Format("{0}/displayDashboard.do?jsr168=1&jsr168user={1}", DashboardWebAppUrl, HttpUtility.UrlEncode(Username));
 
             if (!String.IsNullOrEmpty(db44HTTPUrl))
                 connectUrl += string.Format("&jsr168url={0}", db44HTTPUrl);
@@ -365,6 +366,28 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
             Utilities.LogMsg(logidbase + 8, TraceSeverity.Verbose, logMessage);
 
             return strConfigdBufffer.ToString();
+        }
+
+        /// <summary>
+        /// The session id as the settings cookie keeps it: protected by the server's machine key for
+        /// the user it was opened for, so a cookie cannot hand the session to another user.
+        /// </summary>
+        public static string ProtectSessionID(string sessionID, string user)
+        {
+            return HttpServerUtility.UrlTokenEncode(MachineKey.Protect(Encoding.UTF8.GetBytes(sessionID), "GARRETRAContentWebPartsSettings", user));
+        }
+
+        /// <summary>The session id of a cookie value that ProtectSessionID made for user; otherwise null.</summary>
+        private static string UnprotectSessionID(string cookieValue, string user)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(MachineKey.Unprotect(HttpServerUtility.UrlTokenDecode(cookieValue), "GARRETRAContentWebPartsSettings", user));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private string DBCompName

@@ -98,7 +98,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                 // update cookie if it's empty or if the session ID has changed.
                 if (obroVikCookie == null || obroVikCookie["SessionID"] == null || obroVikCookie["SessionID"] != _dashboardService.SessionID)
                 {
-                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["SessionID"] = _dashboardService.SessionID;
+                    mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["SessionID"] = DashboardService.ProtectSessionID(_dashboardService.SessionID, _dashboardService.Username);
                     mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["SessionTimeout"] = Convert.ToString(_dashboardService.SessionTimeout);
                     mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["Server"] = mainWebPart.metaDataProfile.ServerName;
                     mainWebPart.WebPartContext.Response.Cookies["GARRETRAContentWebPartsSettings"]["Port"] = Convert.ToString(mainWebPart.metaDataProfile.ServerPort);
@@ -127,7 +127,8 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                     builder.AppendFormat("style='height:{0}; width:{1};'", unitHeight.ToString(), mainWebPart.Width.ToString());
                 }
 
-                System.Web.UI.WebControls.Unit unitDashboardHeight = new Unit(unitHeight.Value - 2, UnitType.Pixel);
+                // Only a size in pixels leaves room for the border; other units are kept as they are.
+                System.Web.UI.WebControls.Unit unitDashboardHeight = unitHeight.Type == UnitType.Pixel ? new Unit(unitHeight.Value - 2, UnitType.Pixel) : unitHeight;
                 StringBuilder sbDashboardSize = new StringBuilder();
                 if (mainWebPart.Width.IsEmpty)
                 {
@@ -135,7 +136,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                 }
                 else
                 {
-                    Unit unitDashboardWidth = new Unit(mainWebPart.Width.Value - 2, UnitType.Pixel);
+                    Unit unitDashboardWidth = mainWebPart.Width.Type == UnitType.Pixel ? new Unit(mainWebPart.Width.Value - 2, UnitType.Pixel) : mainWebPart.Width;
                     sbDashboardSize.AppendFormat("height:{0}; width:{1}", unitDashboardHeight.ToString(), unitDashboardWidth.ToString());
                 }
                 _renderResult = _renderResult.Replace("%styles%", sbDashboardSize.ToString());

@@ -161,13 +161,14 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
     {
       Utilities.Utilities.LogMsg(this.logidbase + 1, TraceSeverity.Verbose, "ObroVik: ContentEditorPart - CreateChildControls", null);
 
-      // When the base cannot build its controls, the content section is not created, so later
-      // members that use these text boxes would find them null.
+      // When the base cannot build its controls, the error is logged and the content section is
+      // not created, so later members that use these text boxes would find them null.
       try {
         // Prefill child controls values
         base.CreateChildControls();
       }
-      catch {
+      catch (Exception exc) {
+        Utilities.Utilities.LogMsg(this.logidbase + 1, TraceSeverity.Unexpected, "ObroVik: ContentEditorPart - CreateChildControls", exc);
         return;
       }
 
