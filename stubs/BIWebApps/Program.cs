@@ -136,16 +136,16 @@ namespace GARRETRA.Stubs.BIWebApps
         #region Web applications
         // Logon manager: POST Logon.do with the form ux=&px=&_sasapp= -> 302 to the viewer with a new ticket; no
         // Location when refused.
-        private static Reply Logon(string method, NameValueCollection query, Uri root)
+        private static Reply Logon(string method, NameValueCollection form, Uri root)
         {
             if (method != "POST")
                 return new Reply { Status = 405, ContentType = "text/plain", Body = "Logon.do takes POST", Header = "Allow: POST" };
 
-            string user = query["ux"];
-            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(query["px"]))
+            string user = form["ux"];
+            if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(form["px"]))
                 return new Reply { Body = Page("Logon", "<p>Logon failed: a user name and a password are required.</p>") };
 
-            string app = query["_sasapp"];
+            string app = form["_sasapp"];
             string location = root.AbsoluteUri + "VisualAnalyticsViewer/?"
                             + (string.IsNullOrEmpty(app) ? string.Empty : "_sasapp=" + HttpUtility.UrlEncode(app) + "&")
                             + "ticket=" + Issue(_tickets, user, "ST-");
