@@ -6,7 +6,7 @@ using Xunit;
 
 namespace GARRETRA.Tests
 {
-	/// <summary>The Central web part's items (J17) and its image page (J19), in the example site.</summary>
+	/// <summary>The Central web part's items and its image page, in the example site.</summary>
 	[Collection("Web")]
 	public class CentralTests
 	{

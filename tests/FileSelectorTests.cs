@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GARRETRA.Tests
 {
-	/// <summary>The file selector dialog (J16): its tree nodes from the service, the current file, a service error.</summary>
+	/// <summary>The file selector dialog: its tree nodes from the service, the current file, a service error.</summary>
 	[Collection("Web")]
 	public class FileSelectorTests
 	{

@@ -84,7 +84,7 @@ namespace GARRETRA.Tests
 			return fi.FileInfoList.Select(f => f.DisplayName + "|" + f.Owner + "|" + f.FileType).ToArray();
 		}
 
-		[Fact] // J1
+		[Fact]
 		public void ParsePath_DropsOuterSlashesOnly()
 		{
 			Assert.Equal(new[] { "a", "b" }, S.ParsePath(out err, " /a/b/ "));
@@ -92,7 +92,7 @@ namespace GARRETRA.Tests
 			Assert.Empty(S.ParsePath(out err, "/"));
 		}
 
-		[Fact] // J2
+		[Fact]
 		public void GetFolderInfo_RootListsVisibleFoldersOnly_FolderListsAll()
 		{
 			FolderInfo root = S.GetFolderInfo(out err, Ci(), "/", FolderInfo.FileTypes.All);
@@ -131,7 +131,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("<GARRETRAMessage severity=\"Error\">The user ID or password is not valid.</GARRETRAMessage>", err);
 		}
 
-		[Fact] // J3
+		[Fact]
 		public void ConfirmObjectExists_AddsTheTypeSuffix()
 		{
 			Assert.True(S.ConfirmObjectExists(out err, Ci(), Sales + "/Revenue by Region", FolderInfo.FileTypes.BirdReports));
@@ -145,7 +145,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("Folder 'Shared Data/Sales/Archive' was not found.", err);
 		}
 
-		[Fact] // J4
+		[Fact]
 		public void GetContentInfo_ReadsResponsiblePartiesAndDates()
 		{
 			ContentInfo ci = S.GetContentInfo(out err, Ci(), Revenue, FolderInfo.FileTypes.BirdReports);
@@ -169,7 +169,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("Invalid File Type", err);
 		}
 
-		[Fact] // J5
+		[Fact]
 		public void SoftwareComponents_ByNameAndByDirective()
 		{
 			Assert.Equal(LogonManager, S.GetSoftwareComponentURI(out err, Ci(), "LogonManager6.4"));
@@ -194,7 +194,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("", err);
 		}
 
-		[Fact] // J6
+		[Fact]
 		public void TestConnection_AndOneTimePassword()
 		{
 			Assert.True(S.TestConnection(Ci()));
@@ -227,7 +227,7 @@ namespace GARRETRA.Tests
 			Assert.Equal("Unable to connect to the metadata server on otherhost:8561: no server answers there.", err);
 		}
 
-		[Fact] // J7
+		[Fact]
 		public void ShowThumbnails_ReadsTheVAProperty()
 		{
 			Assert.True(S.ShowThumbnails(out err, Ci()));
@@ -235,7 +235,7 @@ namespace GARRETRA.Tests
 			Assert.StartsWith("Unable to connect", err);
 		}
 
-		[Fact] // J8
+		[Fact]
 		public void GetSharedUrl_PointsTheViewerAtTheReport()
 		{
 			Assert.Equal(Viewer + "?reportPath=%2FShared%20Data%2FSales&reportName=Revenue%20by%20Region", S.GetSharedUrl(out err, Ci(), Sales + "/Revenue by Region"));
@@ -243,7 +243,7 @@ namespace GARRETRA.Tests
 			Assert.Contains("was not found", err);
 		}
 
-		[Fact] // J9
+		[Fact]
 		public void Favorites_ListAddRemove()
 		{
 			ServiceFavoriteInfo fav = F.GetFavorites(out err, Ci(), null);
@@ -263,7 +263,7 @@ namespace GARRETRA.Tests
 			Assert.Empty(F.GetFavorites(out err, Ci(user: "bob"), null).reports);
 		}
 
-		[Fact] // J10
+		[Fact]
 		public void GetHistory_ListsTheUsersReports()
 		{
 			IList<VAReportInfo> h = S.GetHistory(out err, Ci());
@@ -276,7 +276,7 @@ namespace GARRETRA.Tests
 			Assert.Contains("The user ID or password is not valid.", err);
 		}
 
-		[Fact] // J11
+		[Fact]
 		public void GetThumbnail_ReturnsThePng()
 		{
 			var ms = new MemoryStream();
