@@ -68,8 +68,8 @@ namespace GARRETRA.Tests
 			_olderServer = Process.Start(new ProcessStartInfo("mono", "ServiceHost.exe") { WorkingDirectory = older, UseShellExecute = false, RedirectStandardOutput = true });
 			_olderServer.StandardOutput.ReadLine();		// "... listening on ..."
 			Copy(example, _site);
-			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/Layouts"), Path.Combine(_site, "_Layouts"));
-			Copy(Path.Combine(root, "002_GARRETRAWebParts/src/ControlTemplates"), Path.Combine(_site, "_ControlTemplates"));
+			Copy(Path.Combine(root, "GARRETRA.WebParts/src/Layouts"), Path.Combine(_site, "_Layouts"));
+			Copy(Path.Combine(root, "GARRETRA.WebParts/src/ControlTemplates"), Path.Combine(_site, "_ControlTemplates"));
 			File.Copy(Path.Combine(older, "OlderReport.aspx"), Path.Combine(_site, "OlderReport.aspx"));
 			Directory.CreateDirectory(Path.Combine(_site, "bin"));
 			foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
