@@ -46,8 +46,7 @@ namespace GARRETRA.WebPartsService
             get
             {
                 // Returns a copy each time, so changing the array does not change the stored list.
-                FileInfo[] r = _fileInfoList.ToArray();
-                return r;
+                return _fileInfoList.ToArray();
             }
             // Wraps the incoming array in a new list; a null value throws ArgumentNullException.
             set { _fileInfoList = new List<FileInfo>(value); } 
@@ -58,8 +57,7 @@ namespace GARRETRA.WebPartsService
         {
             get
             {
-                string[] r = _folders.ToArray();
-                return r;
+                return _folders.ToArray();
             }
             set { _folders = new List<string>(value); }
         }

@@ -225,8 +225,7 @@ namespace GARRETRA.WebPartsService
 
 		private string FolderNotFoundMessage(string path)
 		{
-			string msg = string.Format("Folder '{0}' was not found.", path);
-			return msg;
+			return string.Format("Folder '{0}' was not found.", path);
 		}
 
 		/// <summary>
@@ -236,9 +235,7 @@ namespace GARRETRA.WebPartsService
 		/// </summary>
 		private string FormatErrorMessage(MetadataException ex)
 		{
-			string msg = IsReformattedOnClient(ex.ErrorCode) ? string.Format("{0}.{1}", "GARRETRA.EC.Directory.Metadata.eErrorCode", ex.ErrorCode) : ex.Message;
-
-			return msg;
+			return IsReformattedOnClient(ex.ErrorCode) ? string.Format("{0}.{1}", "GARRETRA.EC.Directory.Metadata.eErrorCode", ex.ErrorCode) : ex.Message;
 		}
 
 		private string contentFullPathToSBIP(string contentFullPath)
@@ -359,17 +356,14 @@ namespace GARRETRA.WebPartsService
 		/// <returns></returns>
 		private bool IsReformattedOnClient(GARRETRA.EC.Directory.Metadata.eErrorCode errorCode)
 		{
-			bool reformat = errorCode == eErrorCode.E_Default
+			return errorCode == eErrorCode.E_Default
 				|| errorCode == eErrorCode.E_Security
 				|| errorCode == eErrorCode.E_Script;
-
-			return reformat;
 		}
 
 		private string StoredProcessNotFoundMessage(string path)
 		{
-			string msg = string.Format("Stored Process '{0}' was not found.", path);
-			return msg;
+			return string.Format("Stored Process '{0}' was not found.", path);
 		}
 
 		/// <summary>
@@ -506,7 +500,6 @@ namespace GARRETRA.WebPartsService
 
 		public FolderInfo GetFolderInfo(out string errorMessage, ConnectionInfo connectionInfo, string path, FolderInfo.FileTypes filter)
 		{
-			FolderInfo fi = null;
 			errorMessage = string.Empty;
 			var subfolders = new List<string>();
 			var files = new List<FileInfo>();
@@ -597,9 +590,7 @@ namespace GARRETRA.WebPartsService
 
 			// A FolderInfo is always returned, even on error, holding whatever was collected
 			// before the failure.
-			fi = new FolderInfo(subfolders, files);
-
-			return fi;
+			return new FolderInfo(subfolders, files);
 		}
 
 		public ContentInfo GetContentInfo(out string errorMessage, ConnectionInfo connectionInfo, string contentFullPath, FolderInfo.FileTypes fileType)
@@ -671,10 +662,10 @@ namespace GARRETRA.WebPartsService
 			{
 				using (DirectoryService svc = Connect(connectionInfo))
 				{
-					string suppressThumbnails = svc.Broker.OMSProvider.GetVAConfigurationProperty("va.supportSharedThumbnails");
+					string supportThumbnails = svc.Broker.OMSProvider.GetVAConfigurationProperty("va.supportSharedThumbnails");
 					// Convert.ToBoolean throws on text other than "true" or "false"; that failure
 					// is reported through errorMessage and show stays false.
-					show = Convert.ToBoolean(suppressThumbnails);
+					show = Convert.ToBoolean(supportThumbnails);
 				}
 			}
 			catch (Exception ex)
@@ -1051,9 +1042,7 @@ namespace GARRETRA.WebPartsService
 				errorMessage = ex.Message;
 			}
 
-			VAFavoriteInfo info = new VAFavoriteInfo(response);
-
-			return info;
+			return new VAFavoriteInfo(response);
 		}
 
 		public TransportResponse AddToFavorites(out string errorMessage, ConnectionInfo connectionInfo, string favoriteSBIP, string favFolderSBIP = null)
