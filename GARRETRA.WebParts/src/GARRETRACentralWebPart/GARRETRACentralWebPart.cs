@@ -120,8 +120,7 @@ namespace GARRETRA.WebParts.GARRETRACentralWebPart
             partArray.Add(editorPart);
 
             // Create and return the standard editor part collection.
-            EditorPartCollection editorPartCollection = new EditorPartCollection(partArray);
-            return editorPartCollection;
+            return new EditorPartCollection(partArray);
         }
 
         /// <summary>

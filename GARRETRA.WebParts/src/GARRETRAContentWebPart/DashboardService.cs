@@ -326,7 +326,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                 strDashboardUrl = strbldrDashboardUrl.ToString();
             }
 
-            HttpWebRequest webReq = GetWebRequest(strDashboardUrl.ToString(), acceptLanguage);
+            HttpWebRequest webReq = GetWebRequest(strDashboardUrl, acceptLanguage);
             webReq.Headers["saspfs_sessionid"] = SessionID;
             string content = string.Empty;
 

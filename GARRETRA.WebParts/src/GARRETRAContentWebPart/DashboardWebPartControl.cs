@@ -57,7 +57,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                     bool containsDashboardSelector = Utilities.Utilities.IsDashboard44orLater( _profile ); 
                     _dashboardService = new DashboardService( mainWebPart, containsDashboardSelector );
 
-                    var garretraPrincipal = mainWebPart.profileManager;
+                    var profileManager = mainWebPart.profileManager;
                     _dashboardService.Username = mainWebPart.Username;
                     TimeSpan newTimeout = new TimeSpan(0, 0, 30);
                     if (mainWebPart.Page.AsyncTimeout < newTimeout)

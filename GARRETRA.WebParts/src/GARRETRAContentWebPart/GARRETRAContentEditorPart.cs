@@ -418,9 +418,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
                 // First check that the url is not too long : SASSTPUI_050
                 if (!Utilities.Utilities.CheckMaxLen(url))
                 {
-                    // The number 2048 is only placed in the message text; the actual limit is
-                    // whatever CheckMaxLen applies.
-                    string error = String.Format(Utilities.Utilities.GetLocalizedString("Error_StoredProcessReportMaxLen"), 2048);
+                    string error = String.Format(Utilities.Utilities.GetLocalizedString("Error_StoredProcessReportMaxLen"), Utilities.Utilities.MaxContentPathLength);
                     ErrorDiv.InnerText = error;
                     throw new ApplicationException(error);
                 }
@@ -783,9 +781,7 @@ namespace GARRETRA.WebParts.GARRETRAContentWebPart
       // Cleared first; reading ContentPath shows the div again if validation fails.
       ErrorDiv.Visible = false;
 
-      string sPath = ContentPath;
-
-      return sPath;
+      return ContentPath;
     }
 
     //**********************************************************************

@@ -35,7 +35,7 @@ namespace GARRETRA.WebParts.Utilities
         protected override void LoadViewState(object state)
         {
             object[] extendedState = state as object[];
-            this.NodeInfo = (Object)extendedState[0];
+            this.NodeInfo = extendedState[0];
             base.LoadViewState(extendedState[1]);
         }
 

@@ -255,8 +255,7 @@ namespace GARRETRA.WebParts.Utilities
                     i = i + 1;
                 }
                 csEncrypted.Close();
-                string sOutput = GetString(byteOutput);
-                outString = sOutput;
+                outString = GetString(byteOutput);
             }
             catch (Exception exc)
             {

@@ -29,7 +29,7 @@ namespace GARRETRA.WebParts.Utilities
         private const string StoredProcessDirective = "StoredProcessWebApp";
         private const string DashboardDirective = "DisplayDashboard";
         private const string FileSelectorPage = "GARRETRAFileSelector.aspx";
-        private const int MaxContentPathLength = 2048;
+        internal const int MaxContentPathLength = 2048;
 
         private static uint logidbase = 8000;
 

@@ -36,8 +36,7 @@ namespace GARRETRA.WebParts.WebPartsCommon
         {
             get
             {
-                string strT = string.Empty;
-                return strT;
+                return string.Empty;
             }
         }
 
@@ -87,9 +86,7 @@ namespace GARRETRA.WebParts.WebPartsCommon
             refreshVerb.Description = Utilities.Utilities.GetLocalizedString("RefreshDescription");
             refreshVerb.Text = Utilities.Utilities.GetLocalizedString("Refresh");
 
-            WebPartVerbCollection customVerbs =
-                new WebPartVerbCollection(existingVerbs, new WebPartVerb[] { refreshVerb });
-            return customVerbs;
+            return new WebPartVerbCollection(existingVerbs, new WebPartVerb[] { refreshVerb });
         }
 
         #endregion
@@ -116,7 +113,7 @@ namespace GARRETRA.WebParts.WebPartsCommon
                     string IFrameContent = this.ContentFullWebAppURL;
 
                     // Force the height of the web part to be 650 pixels
-                    mainWebPart.Height = new System.Web.UI.WebControls.Unit(650);
+                    mainWebPart.Height = new System.Web.UI.WebControls.Unit(GARRETRACommonWebPart.DEFAULT_WEBPART_HEIGHT);
                     
                     //local function name that will be called when Content is refreshed.
                     string sRefreshMethodName = "_GARRETRA_Refresh_" + this.IFrameId ;
